@@ -1,0 +1,7 @@
+public class ActivableAnimationController : AnimationController
+{
+	public void SetInactive()
+	{
+		Play("Inactive");
+	}
+}

@@ -1,0 +1,10 @@
+public class BaseBehaviour : BaseComponent
+{
+	public AnimationController AnimationController { get; private set; }
+
+	protected override void OnCreate()
+	{
+		base.OnCreate();
+		AnimationController = GetComponent<AnimationController>();
+	}
+}

@@ -1,0 +1,7 @@
+public class BonusBarrelAnimationController : AnimationController
+{
+	public void Reward()
+	{
+		Play("Reward");
+	}
+}

@@ -1,0 +1,21 @@
+public enum DamageType
+{
+	None,
+	Bite,
+	Boomer,
+	Contamination,
+	Crawler,
+	Electricity,
+	Explosion,
+	Fire,
+	FireBall,
+	Laser,
+	Melee,
+	Plasma,
+	Ripped,
+	Spikes,
+	Spit,
+	Squashed,
+	Tank,
+	TankDash
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LevelSettings : MonoBehaviour
+{
+	public bool AllowRiseFromTheDead = true;
+}

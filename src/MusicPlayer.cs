@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class MusicPlayer : MonoBehaviour
+{
+	public int BrainBeat { get; private set; }
+
+	public void SetBrainBeat(int beat)
+	{
+		BrainBeat = beat;
+	}
+}

@@ -1,0 +1,4 @@
+// Stand-in for DOTween (DG.Tweening), the tweening library.
+namespace DG.Tweening
+{
+}
