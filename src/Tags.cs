@@ -21,6 +21,21 @@ public class Tags : MonoBehaviour
 	{
 		return (tags & any) != 0;
 	}
+
+	public bool HasAll(Tag all)
+	{
+		return (tags & all) == all;
+	}
+
+	public void AddTags(Tag added)
+	{
+		tags |= added;
+	}
+
+	public void RemoveTags(Tag removed)
+	{
+		tags &= ~removed;
+	}
 }
 
 public static class TagExtensions
@@ -29,5 +44,16 @@ public static class TagExtensions
 	{
 		var tags = gameObject.GetComponent<Tags>();
 		return tags != null && tags.HasAny(any);
+	}
+
+	public static bool HasAllTags(this GameObject gameObject, Tag all)
+	{
+		var tags = gameObject.GetComponent<Tags>();
+		return tags != null && tags.HasAll(all);
+	}
+
+	public static Tags GetTags(this GameObject gameObject)
+	{
+		return gameObject.GetComponent<Tags>();
 	}
 }

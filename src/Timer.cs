@@ -1,3 +1,4 @@
+using DG.Tweening;
 using System;
 using UnityEngine;
 
@@ -40,6 +41,11 @@ public struct Timer
 		}
 
 		return false;
+	}
+
+	public static Tween DelayedCall(float delay, TweenCallback callback)
+	{
+		return DOTween.To(() => 0f, value => { }, 1f, delay).OnComplete(callback);
 	}
 
 	public bool IsCompleteOrStopped()

@@ -5,5 +5,6 @@ namespace UnityEngine
 	{
 		public static string persistentDataPath = "";
 		public static string streamingAssetsPath = "";
+		public static bool isPlaying = true;
 	}
 }

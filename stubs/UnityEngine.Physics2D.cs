@@ -21,6 +21,18 @@ namespace UnityEngine
 		public float gravityScale = 1;
 		public Vector2 velocity;
 		public float angularVelocity;
+		public float mass = 1;
+
+		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
+		{
+			velocity += force * ((mode == ForceMode2D.Impulse ? 1 : Time.deltaTime) / mass);
+		}
+	}
+
+	public enum ForceMode2D
+	{
+		Force,
+		Impulse
 	}
 
 	public struct ContactPoint2D

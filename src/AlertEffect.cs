@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AlertEffect : MonoBehaviour
+{
+	public float AlertRadius;
+	public GameObject Alerter;
+}

@@ -1,0 +1,4 @@
+public static class GameConf
+{
+	public const int AdnGain = 10;
+}

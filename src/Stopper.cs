@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Stopper : MonoBehaviour
+{
+	public void SetActive(bool active)
+	{
+		enabled = active;
+	}
+}
