@@ -1,0 +1,14 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class Layer
+{
+	[SerializeField]
+	private int layer;
+
+	public int ToLayer()
+	{
+		return layer;
+	}
+}
