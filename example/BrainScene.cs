@@ -53,8 +53,7 @@ public static class BrainScene
 		var colliders = new Collider2D[] { Part<BoxCollider2D>("leftLobe", brain.transform), Part<BoxCollider2D>("rightLobe", brain.transform),
 			Part<BoxCollider2D>("leftShield", brain.transform), Part<BoxCollider2D>("rightShield", brain.transform) };
 		var sprites = new[] { Part<tk2dBaseSprite>("eye", brain.transform), colliders[0].gameObject.AddComponent<tk2dBaseSprite>(), colliders[1].gameObject.AddComponent<tk2dBaseSprite>() };
-		var fields = new[] { ShieldPosition.Left, ShieldPosition.Right };
-		var forceFields = Array.ConvertAll(fields, p => Host.Add<BrainForceField>(Part<BoxCollider2D>(p + "ForceField", brain.transform).gameObject, "brain", brain, "position", p).gameObject);
+		var forceFields = Array.ConvertAll(new[] { ShieldPosition.Left, ShieldPosition.Right }, p => Host.Add<BrainForceField>(Part<BoxCollider2D>(p + "ForceField", brain.transform).gameObject, "brain", brain, "position", p).gameObject);
 		var attacks = (BrainAttackType[])Enum.GetValues(typeof(BrainAttackType));
 		var animation = Host.Add<BrainAnimationController>(gameObject, "sprites", Fill(new SpriteIdentifier(), new[] { "eye", "leftLobe", "rightLobe" }, sprites),
 			"forceFields", forceFields, "forceFieldImpact", Host.Inactive("impact", brain.transform).transform);
@@ -63,7 +62,7 @@ public static class BrainScene
 			"hitBrainColliders", Fill(new BrainColliderIdentifier(), (BrainCollider[])Enum.GetValues(typeof(BrainCollider)), colliders),
 			"phaseSpeed", Fill(new BrainPhaseTimings(), new[] { BrainPhase.Phase1, BrainPhase.Phase2, BrainPhase.Phase3, BrainPhase.Cutscene }, 1f, 1.25f, 2f, 1f),
 			"chargeDurations", Fill(new BrainAttackTimings(), attacks, 1f, 1f, 1.5f, 1.5f, 2f, 2f, 0.5f, 1f, 1f),
-			"attackCooldowns", Fill(new BrainAttackTimings(), attacks, 3f, 3f, 4f, 4f, 5f, 5f, 0f, 2f, 2f),
+			"attackCooldowns", Fill(new BrainAttackTimings(), attacks, 1f, 1f, 1.5f, 1.5f, 1.5f, 1.5f, 0f, 1f, 1f),
 			"attackSpeed", Fill(new BrainAttackTimings(), attacks, 1f, 1f, 1.5f, 1.5f, 1f, 1f, 2f, 1f, 1f),
 			"inactiveDuration", 2f, "cutsceneInactiveDuration", 4f, "checkAttack", new Timer { Duration = 2f });
 		Host.Set(Host.Get<Layer>(brain, "cannonLayer"), "layer", CannonLayer);
@@ -129,7 +128,7 @@ public static class BrainScene
 		var colliders = Host.Get<BrainColliderIdentifier>(brain, "hitBrainColliders");
 		var music = ComponentSingleton<MusicPlayer>.Instance;
 		Func<string> brainState = () => string.Format("state {0}, phase {1} (speed {2}), beat {3}, animation {4}, health {5}, lobe/shield colliders {6}/{7}",
-			brain.State, brain.Phase, brain.PhaseSpeed, music.BrainBeat, animation.State, health.Value, colliders[BrainCollider.LeftLobe].enabled, colliders[BrainCollider.LeftShield].enabled);
+			brain.State, brain.Phase, brain.PhaseSpeed, music.BrainBeat, animation.State ?? "none", health.Value, colliders[BrainCollider.LeftLobe].enabled, colliders[BrainCollider.LeftShield].enabled);
 		Engine.Frame();
 		Host.Print("start: {0}", brainState());
 		brain.gameObject.SendMessage("SetCutscenePhase");
@@ -138,7 +137,7 @@ public static class BrainScene
 		var waited = Until(() => brain.State == BrainState.Attacking);
 		Host.Print("EnterLeftBalcony signal, checkAttack completes after {0:0.#}s: attack {1}, {2}", waited, animation.AttackType, brainState());
 		waited = Until(() => animation.State.StartsWith("Fire"));
-		Host.Print("charged {0:0.#}s: animation {1} at speed {2}", waited, animation.State, animation.Speed);
+		Host.Print("fires {0:0.#}s later (to the frame): animation {1} at speed {2}", waited, animation.State, animation.Speed);
 		var zombie = Zombie(NewLog("zombie"));
 		brain.SendMessage("OnTriggerEnter2D", zombie);
 		Host.Print("zombie enters its trigger while it attacks: zombie health {0}, {1}", zombie.GetComponent<Health>().Value, zombie.GetComponent<Log>().Take());
