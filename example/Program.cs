@@ -10,6 +10,7 @@ public static class Program
 		{ "barricade", PropScenes.Barricade },
 		{ "barrel", PropScenes.Barrel },
 		{ "brain", BrainScene.Play },
+		{ "human", HumanScene.Play },
 	};
 
 	public static int Main(string[] args)

@@ -60,7 +60,9 @@ namespace UnityEngine
 			}
 			foreach (var child in source.transform.children)
 			{
-				Copy(child.gameObject, copies).transform.SetParent(copy.transform);
+				var childCopy = Copy(child.gameObject, copies);
+				childCopy.transform.SetParent(copy.transform);
+				childCopy.activeSelf = child.gameObject.activeSelf;
 			}
 			return copy;
 		}
