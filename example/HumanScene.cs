@@ -170,7 +170,7 @@ public static class HumanScene
 		foreach (var h in humans)
 		{
 			Host.Print("{0} {1}: {2}, facing {3}, speed {4}, animation {5}, target {6}", when, h.gameObject.name, h.State, h.Mover.Orientation, h.Mover.CurrentSpeed,
-				h.HumanAnimation.State ?? "-", h.Attacker.Target == null ? "-" : h.Attacker.Target.name);
+				h.HumanAnimation.State ?? "-", h.Attacker.Target == null ? "-" : h.Attacker.Target.gameObject.name);
 		}
 	}
 
@@ -202,8 +202,53 @@ public static class HumanScene
 		Host.Print("Alerted signals {0}", level.Signals.Alerted);
 	}
 
+	public static void Alert(HumanBehaviour human, GameObject zombie)
+	{
+		Enter(human.Vision, zombie);
+		Event(human, "HandleAlert");
+	}
+
+	public static void Shoot(HumanBehaviour human)
+	{
+		foreach (var name in new[] { "OnAttack", "OnAttackHit", "OnAttackStop" })
+		{
+			Event(human, name);
+		}
+	}
+
 	private static void Fight()
 	{
+		var level = Build();
+		HumanBehaviour gunner = level.Gunner, neutral = level.Neutral, fearful = level.Fearful;
+		var zombieHealth = level.Zombie.GetComponent<Health>();
+		Alert(gunner, level.Zombie);
+		Enter(gunner.Vision, level.Zombie);
+		Show("zombie 5 away:", gunner);
+		gunner.transform.position = new Vector3(3, 0);
+		Enter(gunner.Vision, level.Zombie);
+		Show("zombie 2 away:", gunner);
+		Host.Print("stopper on {0}", gunner.Stopper.enabled);
+		for (int shot = 1; shot <= 3; shot++)
+		{
+			Engine.Frame();
+			var firing = gunner.Weapon.State;
+			Shoot(gunner);
+			Host.Print("shot {0}: weapon {1} then {2}, attacker {3}, zombie health {4}", shot, firing, gunner.Weapon.State, gunner.Attacker.State, zombieHealth.Value);
+			if (gunner.Weapon.State == WeaponState.Reloading)
+			{
+				Engine.Frames(1f);
+				Host.Print("reloaded: weapon {0}", gunner.Weapon.State);
+			}
+		}
+		Alert(neutral, level.Crawler);
+		Enter(neutral.Vision, level.Crawler);
+		Show("crawler seen:", neutral);
+		Alert(fearful, level.Crawler);
+		Enter(fearful.Vision, level.Crawler);
+		Show("crawler seen:", fearful);
+		fearful.OnStuck();
+		Show("meets a wall:", fearful);
+		Host.Print("cornered {0}, Scared signals {1}", Host.Get<bool>(fearful, "cornered"), level.Signals.Scared);
 	}
 
 	private static void Lifecycle()
