@@ -253,6 +253,40 @@ public static class HumanScene
 
 	private static void Lifecycle()
 	{
+		var level = Build();
+		HumanBehaviour gunner = level.Gunner, neutral = level.Neutral, fearful = level.Fearful;
+		neutral.RandomFlip = true;
+		neutral.RandomFlipSeed = 7;
+		var flips = new List<string>();
+		for (float end = Time.time + 4; Time.time < end; Engine.Frame())
+		{
+			if (neutral.FlipTimer.Started && (flips.Count == 0 || flips.Last() != neutral.FlipTimer.Duration.ToString("0.00")))
+			{
+				flips.Add(neutral.FlipTimer.Duration.ToString("0.00"));
+			}
+		}
+		Host.Print("neutral, idle with RandomFlip, seed 7: flip delays {0}, animation {1}", string.Join(", ", flips), neutral.HumanAnimation.State);
+		Alert(gunner, level.Zombie);
+		Enter(gunner.Vision, level.Zombie);
+		Engine.Frames(0.2f);
+		Show("zombie out of sight:", gunner);
+		Engine.Frames(1.1f);
+		Show("after TargetLostTimer:", gunner);
+		Engine.Frames(5.1f);
+		Show("after AlertedTimer:", gunner);
+		Event(gunner, "OnAlertEnd");
+		Show("OnAlertEnd:", gunner);
+		Host.Print("alert reported {0}, ignoring human alerts {1}", gunner.AlertReporter.Reported, gunner.IgnoreHumanAlertTimer.Started);
+		Enter(neutral.DangerZone, level.Crawler);
+		Show("OnDanger when idle:", neutral);
+		Event(neutral, "HandleAlert");
+		Enter(neutral.DangerZone, level.Crawler);
+		Show("OnDanger when alerted:", neutral);
+		fearful.SetScaredOnAlert = true;
+		Enter(fearful.DangerZone, level.Crawler);
+		Show("OnDanger, scared on alert:", fearful);
+		Engine.Frames(2.1f);
+		Show("after ScaredTimer:", fearful);
 	}
 
 	private static void Death()
