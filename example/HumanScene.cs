@@ -291,17 +291,118 @@ public static class HumanScene
 
 	private static void Death()
 	{
+		var level = Build();
+		HumanBehaviour gunner = level.Gunner, neutral = level.Neutral, fearful = level.Fearful;
+		var kills = ComponentSingleton<EndGameCondition>.Instance.KillHumanCondition;
+		gunner.Health.Damage(1, level.Zombie.transform, DamageType.Bite);
+		Show("bitten:", gunner);
+		Event(gunner, "OnDamageEnd");
+		Show("OnDamageEnd:", gunner);
+		neutral.Health.Damage(1, level.Zombie.transform, DamageType.Fire);
+		Show("burnt:", neutral);
+		fearful.Health.Damage(1, level.Crawler.transform, DamageType.Explosion);
+		Show("blasted:", fearful);
+		fearful.Health.Damage(1, level.Crawler.transform, DamageType.Contamination);
+		Show("contaminated:", fearful);
+		Event(fearful, "OnDamageEnd");
+		Show("OnDamageEnd:", fearful);
+		foreach (var death in new[] { DamageType.Bite, DamageType.Fire })
+		{
+			var human = death == DamageType.Bite ? gunner : neutral;
+			human.Health.Damage(10, level.Zombie.transform, death);
+			Host.Print("{0} killed by {1}: health {2}, RiseOnDeath {3}, end-game target killed {4}, DNA {5}, humans {6}, killed {7}, alert reported {8}", human.gameObject.name, death,
+				human.Health.Value, human.RiseOnDeath, human.EndGameTarget.Killed, ComponentSingleton<MutationSelector>.Instance.Dna, kills.Humans.Count, kills.Killed.Count, human.AlertReporter.Reported);
+		}
+		fearful.Explode(0);
+		var blast = UnityEngine.Object.FindObjectOfType<Blast>();
+		Host.Print("fearful explodes: explosion at {0}, invincible kill: health {1}, RiseOnDeath {2}, DNA {3}, killed {4}", blast.transform.position, fearful.Health.Value,
+			fearful.RiseOnDeath, ComponentSingleton<MutationSelector>.Instance.Dna, kills.Killed.Count);
 	}
 
 	private static void Powers()
 	{
+		var level = Build();
+		HumanBehaviour gunner = level.Gunner, neutral = level.Neutral, fearful = level.Fearful;
+		gunner.OnScreamStart(level.Zombie.transform.position);
+		Show("scream:", gunner);
+		Host.Print("senses {0}, vision on {1}, was moving {2}, Screamed signals {3}", gunner.SensesEnabled, gunner.Vision.enabled, gunner.WasMoving, level.Signals.Screamed);
+		Engine.Frames(1.1f);
+		Show("after ScreamedTimer:", gunner);
+		Event(gunner, "OnScreamEnd");
+		Show("OnScreamEnd:", gunner);
+		Host.Print("senses {0}, vision on {1}", gunner.SensesEnabled, gunner.Vision.enabled);
+		neutral.ResistScream = true;
+		neutral.OnScreamStart(level.Zombie.transform.position);
+		Show("scream resisted:", neutral);
+		var crawler = level.Crawler.GetComponent<Attacker>();
+		crawler.Target = fearful.transform;
+		fearful.OnGrabbed(level.Crawler.transform);
+		Engine.Frame();
+		Show("grabbed:", fearful);
+		Host.Print("grabbed {0}, ignored by attackers {1}", fearful.IsGrabbed, fearful.IsIgnoredByAttacker);
+		crawler.Target = neutral.transform;
+		Engine.Frame();
+		Show("crawler targets the neutral:", fearful);
+		Host.Print("grabbed {0}, ignored by attackers {1}", fearful.IsGrabbed, fearful.IsIgnoredByAttacker);
+		neutral.OnRepulse(true);
+		Host.Print("neutral repulsed: frozen {0}, rage on {1}", neutral.Frozen, neutral.Rage.enabled);
+		foreach (var mutation in new[] { new CharacterMutation { name = "wings" }, level.Armor })
+		{
+			gunner.Mutate(mutation);
+			Host.Print("gunner mutates into {0}: mutation {1}", mutation.name, gunner.Mutation.Current == null ? "none" : gunner.Mutation.Current.name);
+		}
 	}
 
 	private static void Life()
 	{
+		var level = Build();
+		var neutral = level.Neutral;
+		var kills = ComponentSingleton<EndGameCondition>.Instance.KillHumanCondition;
+		Action<string> show = when => Host.Print("{0}: humans {1}, frozen {2}, enabled {3}, senses {4}, selectable {5}, capsule {6}, animation on {7}, state {8}, Vip {9}",
+			when, kills.Humans.Count, neutral.Frozen, neutral.enabled, neutral.SensesEnabled, neutral.Selectable, neutral.Capsule.enabled, neutral.HumanAnimation.enabled,
+			neutral.State, neutral.gameObject.HasAnyTags(Tag.Vip));
+		show("spawned");
+		neutral.SetActive(false);
+		show("SetActive(false)");
+		neutral.SetActive(true);
+		show("SetActive(true)");
+		neutral.IsVip = true;
+		neutral.OnGameObjectDeserialized();
+		Alert(neutral, level.Crawler);
+		show("Vip, alerted");
+		var pool = ComponentSingleton<GamePoolManager>.Instance;
+		pool.Despawn(neutral.transform);
+		show("despawned");
+		Host.Print("after reset: IsVip {0}, alerted timer {1}", neutral.IsVip, neutral.AlertedTimer.Started);
+		Host.Print("respawned: same human {0}", pool.Spawn(level.NeutralPrefab, null, new Vector3(-3, 0)) == neutral.transform);
+		show("respawned");
 	}
 
 	private static void Aiming()
 	{
+		var level = Build();
+		var gunner = level.Gunner;
+		gunner.VisionFollowTarget = true;
+		var effect = gunner.HumanAnimation.EffectAnimator.transform;
+		Action<string> show = when => Host.Print("{0}: {1}, deviation {2:0.#}, effect turned {3:0.#}, vision rays {4}, angle {5}, distance {6}, animation {7}", when, gunner.State,
+			gunner.VisionCone.DeviationAngle, Math.Atan2((effect.localRotation * Vector3.right).y, (effect.localRotation * Vector3.right).x) * 180 / Math.PI,
+			gunner.VisionCone.RayCount, gunner.VisionCone.Angle, gunner.VisionCone.Distance, gunner.HumanAnimation.State);
+		gunner.AimToward(30, false, 1, true, true, false, new Utils.Range { MinValue = -10, MaxValue = 10 }, 0.5f, true);
+		for (int i = 1; i <= 4; i++)
+		{
+			Engine.Frames(0.5f);
+			show("AimToward 30 then sweep +-10, after " + i * 0.5f + "s");
+		}
+		gunner.StopAiming(true, true);
+		Engine.Frames(0.5f);
+		show("StopAiming");
+		Alert(gunner, level.Zombie);
+		Enter(gunner.Vision, level.Zombie);
+		Engine.Frames(0.2f);
+		show("target lost while charging");
+		Engine.Frames(1f);
+		show("1s later");
+		Engine.Frames(3f);
+		show("3s later");
 	}
 }
