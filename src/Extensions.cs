@@ -19,4 +19,12 @@ public static class Extensions
 		component = self.GetComponentInChildren<T>();
 		return component != null;
 	}
+
+	public static void DestroyChildren(this Transform transform)
+	{
+		foreach (Transform child in transform)
+		{
+			Object.Destroy(child.gameObject);
+		}
+	}
 }

@@ -8,4 +8,11 @@ public class MusicPlayer : MonoBehaviour
 	{
 		BrainBeat = beat;
 	}
+
+	public enum IngameTrack
+	{
+		Track1,
+		Track2,
+		Track3
+	}
 }

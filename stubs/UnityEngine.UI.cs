@@ -132,6 +132,7 @@ namespace UnityEngine.UI
 	{
 		public readonly UnityEvent<int> onValueChanged = new UnityEvent<int>();
 		public List<OptionData> options = new List<OptionData>();
+		public Text captionText;
 		private int current;
 
 		public int value
@@ -150,6 +151,14 @@ namespace UnityEngine.UI
 		public void AddOptions(List<OptionData> added)
 		{
 			options.AddRange(added);
+		}
+
+		public void AddOptions(List<string> added)
+		{
+			foreach (var text in added)
+			{
+				options.Add(new OptionData(text));
+			}
 		}
 
 		public void ClearOptions()
@@ -173,5 +182,11 @@ namespace UnityEngine.UI
 	{
 		public float alpha = 1;
 		public bool interactable = true;
+		public bool blocksRaycasts = true;
+	}
+
+	public class Text : Behaviour
+	{
+		public string text = "";
 	}
 }

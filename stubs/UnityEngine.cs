@@ -560,6 +560,21 @@ namespace UnityEngine
 	{
 	}
 
+	[AttributeUsage(AttributeTargets.Field)]
+	public class Header : Attribute
+	{
+		public readonly string header;
+
+		public Header(string header)
+		{
+			this.header = header;
+		}
+	}
+
+	public class ScriptableObject : Object
+	{
+	}
+
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
 	public class RequireComponent : Attribute
 	{

@@ -1,0 +1,13 @@
+public enum MutationType
+{
+	Sacrifice,
+	Contamination,
+	Overlord,
+	Crawler,
+	Tank,
+	Explode,
+	Run,
+	Jump,
+	Scream,
+	Spit
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace ZNT.LevelEditor
+{
+	public class LevelEditorManager : MonoBehaviour
+	{
+	}
+}
