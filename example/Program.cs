@@ -9,6 +9,7 @@ public static class Program
 		{ "alarm", PropScenes.Alarm },
 		{ "barricade", PropScenes.Barricade },
 		{ "barrel", PropScenes.Barrel },
+		{ "settings", SettingsScene.Play },
 	};
 
 	public static int Main(string[] args)
