@@ -95,12 +95,12 @@ namespace UnityEngine
 					Destroy(child.gameObject);
 				}
 				gameObject.transform.SetParent(null);
-				foreach (var component in gameObject.components.ToList())
+				gameObject.destroyed = true;
+				GameObject.All.Remove(gameObject);
+				foreach (var component in Enumerable.Reverse(gameObject.components.ToList()))
 				{
 					component.Remove();
 				}
-				gameObject.destroyed = true;
-				GameObject.All.Remove(gameObject);
 			}
 			else
 			{
@@ -557,6 +557,21 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public class DisallowMultipleComponent : Attribute
+	{
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public class Header : Attribute
+	{
+		public readonly string header;
+
+		public Header(string header)
+		{
+			this.header = header;
+		}
+	}
+
+	public class ScriptableObject : Object
 	{
 	}
 
