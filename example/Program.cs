@@ -11,6 +11,7 @@ public static class Program
 		{ "barrel", PropScenes.Barrel },
 		{ "brain", BrainScene.Play },
 		{ "human", HumanScene.Play },
+		{ "settings", SettingsScene.Play },
 	};
 
 	public static int Main(string[] args)

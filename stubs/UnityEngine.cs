@@ -97,12 +97,12 @@ namespace UnityEngine
 					Destroy(child.gameObject);
 				}
 				gameObject.transform.SetParent(null);
-				foreach (var component in gameObject.components.ToList())
+				gameObject.destroyed = true;
+				GameObject.All.Remove(gameObject);
+				foreach (var component in Enumerable.Reverse(gameObject.components.ToList()))
 				{
 					component.Remove();
 				}
-				gameObject.destroyed = true;
-				GameObject.All.Remove(gameObject);
 			}
 			else
 			{
@@ -510,10 +510,12 @@ namespace UnityEngine
 			return prefab;
 		}
 
+		private static double clock;
+
 		public static void Frame(float deltaTime = 0.1f)
 		{
 			Time.deltaTime = deltaTime;
-			Time.time += deltaTime;
+			Time.time = (float)(clock += deltaTime);
 			var behaviours = GameObject.All.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().Where(b => b.enabled && b.awake).ToList();
 			foreach (var behaviour in behaviours)
 			{
@@ -559,6 +561,21 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public class DisallowMultipleComponent : Attribute
+	{
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public class Header : Attribute
+	{
+		public readonly string header;
+
+		public Header(string header)
+		{
+			this.header = header;
+		}
+	}
+
+	public class ScriptableObject : Object
 	{
 	}
 

@@ -1,10 +1,6 @@
-// Stand-in for UnityEngine's ScriptableObject (assets), Animator, Random and the Range inspector attribute.
+// Stand-in for UnityEngine's Animator, Random and the Range inspector attribute.
 namespace UnityEngine
 {
-	public class ScriptableObject : Object
-	{
-	}
-
 	public class Animator : Behaviour
 	{
 	}
