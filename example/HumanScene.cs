@@ -143,7 +143,7 @@ public static class HumanScene
 		sense.SendMessage("OnTriggerEnter2D", other.GetComponent<Collider2D>());
 	}
 
-	// The one-shot alerters spread: each reaches the alert zones within its radius, then ends.
+	// The alerters spread: each reaches the alert zones within its radius; a one-shot alerter then ends.
 	public static void Spread(HumanLevel level)
 	{
 		foreach (var from in level.Humans)
@@ -155,7 +155,10 @@ public static class HumanScene
 					Host.Print("{0}'s alerter (radius {1}) reaches {2}", from.gameObject.name, alert.AlertRadius, to.gameObject.name);
 					Enter(to.AlertZone, alert.gameObject);
 				}
-				ComponentSingleton<GamePoolManager>.Instance.Despawn(alert.transform);
+				if (!from.RelayAlertOverTime)
+				{
+					ComponentSingleton<GamePoolManager>.Instance.Despawn(alert.transform);
+				}
 			}
 		}
 	}
@@ -191,9 +194,13 @@ public static class HumanScene
 		Host.Print("alert reported {0}, sound alert {1}, Alerted signals {2}", level.Gunner.AlertReporter.Reported, ComponentSingleton<GameSoundManager>.Instance.Alert, level.Signals.Alerted);
 		Spread(level);
 		Spread(level);
+		level.Fearful.RelayAlertOverTime = true;
 		Enter(level.Fearful.DangerZone, level.Crawler);
 		Show("crawler in danger zone:", level.Fearful);
 		Spread(level);
+		var continuous = level.Fearful.AlertZone.gameObject.GetComponentInChildren<AlertEffect>();
+		Engine.Frames(2.1f);
+		Host.Print("fearful relays over time: its alerter despawned after 2s {0}", !continuous.gameObject.activeSelf);
 		foreach (var human in level.Humans)
 		{
 			Event(human, "HandleAlert");

@@ -143,7 +143,7 @@ public abstract class CharacterBehaviour : BaseBehaviour
 
 	public void ApplyFallDamage(float velocity)
 	{
-		Health.Damage(velocity - MinLandingVelocity, null, DamageType.None);
+		Health.Damage(velocity - MinLandingVelocity, transform, DamageType.None);
 	}
 
 	public abstract void OnGameObjectDeserialized();

@@ -8,7 +8,7 @@ public class GameObjectAsset : ScriptableObject
 
 	public GameObject CreateGameObject(Transform parent, Vector3 position, bool active, bool pooled)
 	{
-		var instance = pooled ? ComponentSingleton<GamePoolManager>.Instance.Spawn(prefab.transform, parent, Vector3.zero, default(Quaternion), false) : Object.Instantiate(prefab.transform, parent);
+		var instance = pooled ? ComponentSingleton<GamePoolManager>.Instance.Spawn(prefab.transform, parent, Vector3.zero, default(Quaternion), active) : Object.Instantiate(prefab.transform, parent);
 		instance.position = position;
 		instance.gameObject.SetActive(active);
 		return instance.gameObject;

@@ -17,11 +17,6 @@ public class Trigger : MonoBehaviour
 		HandOn(onEnter, other);
 	}
 
-	private void OnTriggerStay2D(Collider2D other)
-	{
-		HandOn(onEnter, other);
-	}
-
 	private void OnTriggerExit2D(Collider2D other)
 	{
 		HandOn(onExit, other);
