@@ -13,7 +13,7 @@ public class Patroller : MonoBehaviour
 
 	private PatrolState interrupted;
 
-	public PatrolState State { get; set; }
+	public PatrolState State { get; private set; }
 
 	public void Interrupt()
 	{
