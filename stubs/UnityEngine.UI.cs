@@ -55,6 +55,29 @@ namespace UnityEngine.Events
 			}
 		}
 	}
+
+	public class UnityEvent<T0, T1>
+	{
+		private readonly List<UnityAction<T0, T1>> listeners = new List<UnityAction<T0, T1>>();
+
+		public void AddListener(UnityAction<T0, T1> call)
+		{
+			listeners.Add(call);
+		}
+
+		public void RemoveAllListeners()
+		{
+			listeners.Clear();
+		}
+
+		public void Invoke(T0 arg0, T1 arg1)
+		{
+			foreach (var listener in listeners.ToArray())
+			{
+				listener(arg0, arg1);
+			}
+		}
+	}
 }
 
 namespace UnityEngine.UI

@@ -1,0 +1,5 @@
+public class Level
+{
+	public ulong Id;
+	public string Name;
+}

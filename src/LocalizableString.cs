@@ -1,0 +1,4 @@
+public class LocalizableString
+{
+	public string Text = "";
+}
