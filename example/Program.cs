@@ -9,6 +9,7 @@ public static class Program
 		{ "alarm", PropScenes.Alarm },
 		{ "barricade", PropScenes.Barricade },
 		{ "barrel", PropScenes.Barrel },
+		{ "chapters", ChaptersScene.Play },
 	};
 
 	public static int Main(string[] args)
