@@ -103,14 +103,14 @@ public static class ChaptersScene
 		return node.Item.Name + (node.Nodes == null || node.Nodes.Count == 0 ? "" : " [" + string.Join(", ", node.Nodes.Select(Node)) + "]");
 	}
 
-	public static string Dialog()
+	public static string DialogText()
 	{
 		return UIWidgets.Dialog.Shown == null ? "none" : "\"" + UIWidgets.Dialog.Shown.Title + "\" [" + string.Join(", ", UIWidgets.Dialog.Shown.Buttons.Keys) + "]";
 	}
 
 	public static void Press(string button)
 	{
-		Host.Print("dialog {0}: {1}", Dialog(), button);
+		Host.Print("dialog {0}: {1}", DialogText(), button);
 		UIWidgets.Dialog.Shown.Click(button);
 	}
 
@@ -209,7 +209,7 @@ public static class ChaptersScene
 		{
 			Type(menu, "fileNameField", name);
 			Click(menu, "renameFileButton");
-			Host.Print("to \"{0}\": dialog {1}", name, Dialog());
+			Host.Print("to \"{0}\": dialog {1}", name, DialogText());
 			if (UIWidgets.Dialog.Shown != null)
 			{
 				Press("Ok");
@@ -242,7 +242,7 @@ public static class ChaptersScene
 
 		Host.Print("10. quit");
 		Click(menu, "closeButton");
-		Host.Print("dialog {0}, menu unloaded {1}", Dialog(), menu == null);
+		Host.Print("dialog {0}, menu unloaded {1}", DialogText(), menu == null);
 		Host.Print("files: {0}", string.Join(", ", Directory.GetFiles(Path.Combine(folder, "Chapters")).Select(Path.GetFileName).OrderBy(f => f)));
 	}
 }
