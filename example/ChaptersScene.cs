@@ -21,6 +21,7 @@ public static class ChaptersScene
 		if (!Directory.Exists(levels) || Directory.GetFiles(levels).Length == 0)
 		{
 			Directory.CreateDirectory(levels);
+			Host.Print("no level yet: writing the levels {0} in {1}, as the level editor would", string.Join(", ", Levels), levels);
 			for (var i = 0; i < Levels.Length; i++)
 			{
 				using (var stream = File.Create(Path.Combine(levels, Levels[i] + ".xml")))
@@ -217,13 +218,18 @@ public static class ChaptersScene
 		}
 		List(menu);
 
-		Host.Print("5. remove Farm Days");
-		Click(menu, "removeChapterButton");
-		Press("Delete");
-		List(menu);
-		Host.Print("selected: {0}", W<InputField>(menu, "fileNameField").text);
+		foreach (var name in new[] { "Farm Days", names[1] })
+		{
+			Host.Print("5. remove {0}", name);
+			SelectChapter(menu, name);
+			Click(menu, "removeChapterButton");
+			Press("Delete");
+			List(menu);
+			Host.Print("selected: {0}", W<InputField>(menu, "fileNameField").text);
+		}
 
-		Host.Print("8. validate Duplicates");
+		Host.Print("8. select and validate Duplicates");
+		SelectChapter(menu, "Duplicates");
 		Show(menu);
 		Click(menu, "validationButton");
 		Host.Print("validator shows {0}, fix shown {1}", string.Join(", ", Host.Get<ListView>(W<ChapterValidatorMenu>(menu, "chapterValidator"), "errorList").Items),
@@ -243,6 +249,7 @@ public static class ChaptersScene
 		Host.Print("10. quit");
 		Click(menu, "closeButton");
 		Host.Print("dialog {0}, menu unloaded {1}", DialogText(), menu == null);
-		Host.Print("files: {0}", string.Join(", ", Directory.GetFiles(Path.Combine(folder, "Chapters")).Select(Path.GetFileName).OrderBy(f => f)));
+		Host.Print("files: {0}; Duplicates.xml:", string.Join(", ", Directory.GetFiles(Path.Combine(folder, "Chapters")).Select(Path.GetFileName).OrderBy(f => f)));
+		Console.WriteLine(File.ReadAllText(Path.Combine(folder, "Chapters", "Duplicates.xml")));
 	}
 }
