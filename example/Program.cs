@@ -11,6 +11,7 @@ public static class Program
 		{ "barrel", PropScenes.Barrel },
 		{ "brain", BrainScene.Play },
 		{ "settings", SettingsScene.Play },
+		{ "chapters", ChaptersScene.Play },
 	};
 
 	public static int Main(string[] args)
