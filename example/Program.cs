@@ -12,6 +12,7 @@ public static class Program
 		{ "brain", BrainScene.Play },
 		{ "human", HumanScene.Play },
 		{ "settings", SettingsScene.Play },
+		{ "chapters", ChaptersScene.Play },
 	};
 
 	public static int Main(string[] args)

@@ -495,6 +495,8 @@ namespace UnityEngine
 
 	public static class Engine
 	{
+		private static double elapsed;
+
 		public static void Clear()
 		{
 			foreach (var root in GameObject.All.Where(o => o.transform.parent == null).ToList())
@@ -510,12 +512,11 @@ namespace UnityEngine
 			return prefab;
 		}
 
-		private static double clock;
-
 		public static void Frame(float deltaTime = 0.1f)
 		{
 			Time.deltaTime = deltaTime;
-			Time.time = (float)(clock += deltaTime);
+			elapsed += deltaTime;
+			Time.time = (float)elapsed;
 			var behaviours = GameObject.All.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().Where(b => b.enabled && b.awake).ToList();
 			foreach (var behaviour in behaviours)
 			{
@@ -529,7 +530,7 @@ namespace UnityEngine
 
 		public static void Frames(float seconds, float deltaTime = 0.1f)
 		{
-			for (float end = Time.time + seconds; Time.time < end - deltaTime / 2;)
+			for (float end = Time.time + seconds; Time.time < end;)
 			{
 				Frame(deltaTime);
 			}
