@@ -311,7 +311,8 @@ namespace UIWidgets
 
 		public void Click(string button)
 		{
-			if (Buttons[button]())
+			// an action that unloaded the scene has destroyed the dialog with it
+			if (Buttons[button]() && this != null)
 			{
 				gameObject.SetActive(false);
 			}
