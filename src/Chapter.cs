@@ -71,7 +71,14 @@ public class Chapter
 			{
 				if (!seen.Add(level.LevelId))
 				{
-					return true;
+					if (level.AlternateLevel == null)
+					{
+						return true;
+					}
+					// a repeated entry gives its place to its alternate
+					level.LevelId = level.AlternateLevel.LevelId;
+					level.AlternateLevel = null;
+					return !seen.Add(level.LevelId);
 				}
 				if (level.AlternateLevel != null && !seen.Add(level.AlternateLevel.LevelId))
 				{

@@ -742,7 +742,9 @@ namespace ZNT.LevelEditor
         {
             Dialog.Close();
             Unsaved = false;
+            ignoreReload = true;
             chapterList.SelectedIndex = selectedChapterIndex;
+            ignoreReload = false;
             Unsaved = true;
             return true;
         }
@@ -780,7 +782,7 @@ namespace ZNT.LevelEditor
                 }
                 selectedChapter.RemoveLevelFromContainer(chapterLevel.Container, chapterLevel);
             }
-            selectedLevelNode = null;
+            DeselectCurrentLevel(null);
             reloadLevelMenu = true;
             Unsaved = true;
         }
