@@ -140,10 +140,10 @@ public static class ChaptersScene
 		var twice = new Chapter { Name = "Duplicates", Published = true, SteamWorkshopId = 4242 };
 		var slot = twice.AddLevelContainer();
 		twice.AddLevelToContainer(slot, new ChapterLevel(101));
-		twice.AddLevelToContainer(twice.AddLevelContainer(), new ChapterLevel(101));
+		twice.AddLevelToContainer(twice.AddLevelContainer(), new ChapterLevel(101) { AlternateLevel = new ChapterLevel(103) { IsAlternate = true } });
 		twice.AddLevelToContainer(slot, new ChapterLevel(102));
 		LevelManager.SaveChapter(twice);
-		Host.Print("folder {0}: written the chapter Duplicates (Farm used twice), published as 4242", folder);
+		Host.Print("folder {0}: written the chapter Duplicates (Farm used twice, the second with Lab, used once, as its alternate), published as 4242", folder);
 
 		var menu = Build(folder);
 		var source = W<Dropdown>(menu, "sourceDropdown");
@@ -191,6 +191,10 @@ public static class ChaptersScene
 		SelectNode(menu, "Level 1", "Farm", "Lab");
 		Click(menu, "removeLevelButton");
 		Host.Print("removed the slot Level 2 and the alternate Lab: {0}", Tree(menu));
+		SelectNode(menu, "Level 1", "Town");
+		Click(menu, "removeLevelButton");
+		AddLevel(menu);
+		Host.Print("removed the level Town, then Add Level adds a slot: {0}", Tree(menu));
 
 		Click(menu, "saveChapterButton");
 		Host.Print("7. save: unsaved {0}; {1}.xml:", W<Button>(menu, "saveChapterButton").interactable, names[0]);
@@ -198,6 +202,9 @@ public static class ChaptersScene
 
 		Host.Print("3. need unlock off, then select {0}", names[1]);
 		W<Toggle>(menu, "needUnlockToggle").isOn = false;
+		SelectChapter(menu, names[1]);
+		Press("Cancel");
+		Host.Print("cancelled: need unlock {0}, unsaved {1}", W<Toggle>(menu, "needUnlockToggle").isOn, W<Button>(menu, "saveChapterButton").interactable);
 		SelectChapter(menu, names[1]);
 		Press("Don't Save");
 		Show(menu);
@@ -246,8 +253,10 @@ public static class ChaptersScene
 		SelectChapter(menu, "Duplicates");
 		Show(menu);
 
-		Host.Print("10. quit");
+		Host.Print("10. need unlock on, then quit");
+		W<Toggle>(menu, "needUnlockToggle").isOn = true;
 		Click(menu, "closeButton");
+		Press("Save");
 		Host.Print("dialog {0}, menu unloaded {1}", DialogText(), menu == null);
 		Host.Print("files: {0}; Duplicates.xml:", string.Join(", ", Directory.GetFiles(Path.Combine(folder, "Chapters")).Select(Path.GetFileName).OrderBy(f => f)));
 		Console.WriteLine(File.ReadAllText(Path.Combine(folder, "Chapters", "Duplicates.xml")));

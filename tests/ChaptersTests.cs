@@ -208,6 +208,47 @@ public class ChaptersTests : IDisposable
 	}
 
 	[Fact]
+	public void FixKeepsTheAlternateOfARepeatedEntry()
+	{
+		var chapter = LevelManager.CreateChapter("D");
+		chapter.AddLevelToContainer(chapter.AddLevelContainer(), new ChapterLevel(101));
+		chapter.AddLevelToContainer(chapter.AddLevelContainer(), new ChapterLevel(101) { AlternateLevel = new ChapterLevel(102) { IsAlternate = true } });
+		LevelManager.SaveChapter(chapter);
+		Menu();
+		SelectChapter(menu, "D");
+		Click(menu, "fixDuplicateIdsButton");
+		Click(menu, "saveChapterButton");
+		SelectChapter(menu, "D");
+		Assert.Equal("Level 1 [Farm] | Level 2 [Town]", Tree(menu));
+	}
+
+	[Fact]
+	public void AddLevelAfterRemovingALevelAddsASlot()
+	{
+		Menu("A");
+		SelectChapter(menu, "A");
+		AddLevel(menu);
+		SelectNode(menu, "Level 1");
+		AddLevel(menu, "Farm");
+		SelectNode(menu, "Level 1", "Farm");
+		Click(menu, "removeLevelButton");
+		AddLevel(menu);
+		Assert.Equal("Level 1 | Level 2", Tree(menu));
+	}
+
+	[Fact]
+	public void CancelKeepsTheEdits()
+	{
+		Menu("A", "B");
+		SelectChapter(menu, "A");
+		W<Toggle>("needUnlockToggle").isOn = true;
+		SelectChapter(menu, "B");
+		Dialog.Shown.Click("Cancel");
+		Assert.True(Host.Get<Chapter>(menu, "selectedChapter").NeedUnlock);
+		Assert.True(W<Button>("saveChapterButton").interactable);
+	}
+
+	[Fact]
 	public void UnlinkClearsTheWorkshopLink()
 	{
 		Duplicated();
