@@ -101,7 +101,7 @@ public static class PropScenes
 		var zombie = Toucher("zombie", Tag.Zombie);
 		Host.Print("barrel awake: body kinematic {0}", body.isKinematic);
 		barrel.SendMessage("OnCollisionEnter2D", new Collision2D(human));
-		Host.Print("untagged human touches it: animation {0}, DNA {1}, receiver broken {2}", barrel.AnimationController.State ?? "idle", selector.Dna, !receiver.GetComponentInChildren<BoxCollider2D>().enabled);
+		Host.Print("human tagged Vip touches it: animation {0}, DNA {1}, receiver broken {2}", barrel.AnimationController.State ?? "idle", selector.Dna, !receiver.GetComponentInChildren<BoxCollider2D>().enabled);
 		barrel.SendMessage("OnCollisionEnter2D", new Collision2D(zombie));
 		Host.Print("zombie touches it: animation {0}, body kinematic {1} gravity {2} velocity {3}, colliders enabled {4}, trigger enabled {5}, DNA {6}, receiver broken {7}",
 			barrel.AnimationController.State, body.isKinematic, body.gravityScale, body.velocity, Host.Get<Collider2D[]>(barrel, "colliders")[0].enabled, Host.Get<Collider2D>(barrel, "trigger").enabled,

@@ -1,5 +1,5 @@
-// Stand-in for UIWidgets' Spinner and SpinnerFloat: number fields keeping their Value within Min..Max. When the user ends
-// an edit the widget takes the number typed as its Value and invokes onEndEditInt/onEndEditFloat with it.
+// Stand-in for UIWidgets' Spinner and SpinnerFloat: number fields keeping their Value within Min..Max, with the
+// onEndEditInt/onEndEditFloat events that the host invokes when the user ends an edit.
 using System;
 using UnityEngine.Events;
 using UnityEngine.UI;
