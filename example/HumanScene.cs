@@ -143,6 +143,11 @@ public static class HumanScene
 		sense.SendMessage("OnTriggerEnter2D", other.GetComponent<Collider2D>());
 	}
 
+	public static void Exit(Trigger sense, GameObject other)
+	{
+		sense.SendMessage("OnTriggerExit2D", other.GetComponent<Collider2D>());
+	}
+
 	// The alerters spread: each reaches the alert zones within its radius; a one-shot alerter then ends.
 	public static void Spread(HumanLevel level)
 	{
@@ -179,7 +184,7 @@ public static class HumanScene
 
 	public static void Play(string[] args)
 	{
-		foreach (var job in new Action[] { Notice, Fight, Lifecycle, Death, Powers, Life, Aiming })
+		foreach (var job in new Action[] { Notice, Fight, Lifecycle, Death, Powers, Life, Aiming, Lost, Dead, Fall })
 		{
 			Host.Begin("human: " + job.Method.Name);
 			job();
@@ -267,9 +272,10 @@ public static class HumanScene
 		var flips = new List<string>();
 		for (float end = Time.time + 4; Time.time < end; Engine.Frame())
 		{
-			if (neutral.FlipTimer.Started && (flips.Count == 0 || flips.Last() != neutral.FlipTimer.Duration.ToString("0.00")))
+			var flip = neutral.FlipTimer.Duration.ToString("0.00") + " (facing " + neutral.Mover.Orientation + ")";
+			if (neutral.FlipTimer.Started && (flips.Count == 0 || flips.Last() != flip))
 			{
-				flips.Add(neutral.FlipTimer.Duration.ToString("0.00"));
+				flips.Add(flip);
 			}
 		}
 		Host.Print("neutral, idle with RandomFlip, seed 7: flip delays {0}, animation {1}", string.Join(", ", flips), neutral.HumanAnimation.State);
@@ -383,6 +389,7 @@ public static class HumanScene
 		Host.Print("after reset: IsVip {0}, alerted timer {1}", neutral.IsVip, neutral.AlertedTimer.Started);
 		Host.Print("respawned: same human {0}", pool.Spawn(level.NeutralPrefab, null, new Vector3(-3, 0)) == neutral.transform);
 		show("respawned");
+		Host.Print("alerters left under it {0}, level alert {1}", neutral.AlertZone.gameObject.GetComponentsInChildren<AlertEffect>().Length, ComponentSingleton<GameSoundManager>.Instance.Alert);
 	}
 
 	private static void Aiming()
@@ -411,5 +418,59 @@ public static class HumanScene
 		show("1s later");
 		Engine.Frames(3f);
 		show("3s later");
+	}
+
+	public static void ShootAtZombie(HumanLevel level)
+	{
+		Alert(level.Gunner, level.Zombie);
+		level.Gunner.transform.position = new Vector3(3, 0);
+		Enter(level.Gunner.Vision, level.Zombie);
+		Engine.Frame();
+		Shoot(level.Gunner);
+	}
+
+	private static void Lost()
+	{
+		var level = Build();
+		ShootAtZombie(level);
+		Exit(level.Gunner.Vision, level.Zombie);
+		Show("zombie leaves the vision after a shot:", level.Gunner);
+		Engine.Frames(1.1f);
+		Show("after TargetLostTimer:", level.Gunner);
+		Engine.Frames(5.1f);
+		Show("after AlertedTimer:", level.Gunner);
+		Enter(level.Gunner.Vision, level.Neutral.gameObject);
+		Show("a human walks into its vision:", level.Gunner);
+	}
+
+	private static void Dead()
+	{
+		var level = Build();
+		HumanBehaviour neutral = level.Neutral, fearful = level.Fearful;
+		Alert(neutral, level.Crawler);
+		Enter(neutral.Vision, level.Crawler);
+		neutral.Health.Damage(10, level.Crawler.transform, DamageType.Bite);
+		Engine.Frame();
+		Show("killed while targeting the crawler, a frame later:", neutral);
+		Host.Print("weapon {0}, frozen {1}", neutral.Weapon.State, neutral.Frozen);
+		var crawler = level.Crawler.GetComponent<Attacker>();
+		crawler.Target = fearful.transform;
+		fearful.OnGrabbed(level.Crawler.transform);
+		fearful.Health.Damage(10, level.Crawler.transform, DamageType.Crawler);
+		crawler.Target = null;
+		Engine.Frame();
+		Show("killed while grabbed, the crawler lets go:", fearful);
+		Host.Print("alert reported {0}", fearful.AlertReporter.Reported);
+	}
+
+	private static void Fall()
+	{
+		var level = Build();
+		var neutral = level.Neutral;
+		Event(neutral, "CancelClimb");
+		Host.Print("climb cancelled: mover {0}, senses {1}", neutral.Mover.State, neutral.SensesEnabled);
+		var ground = new GameObject("ground").AddComponent<BoxCollider2D>();
+		neutral.Mover.SendMessage("OnCollisionEnter2D", new Collision2D(ground) { relativeVelocity = new Vector2(0, 12) });
+		Host.Print("lands at 12 (MinLandingVelocity {0}): mover {1}, senses {2}, health 3 -> {3}", neutral.MinLandingVelocity, neutral.Mover.State, neutral.SensesEnabled, neutral.Health.Value);
 	}
 }

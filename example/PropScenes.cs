@@ -1,5 +1,6 @@
 using Framework.Events;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public static class PropScenes
@@ -36,6 +37,8 @@ public static class PropScenes
 			var respawned = pool.Spawn(prefab, null, Vector3.zero).GetComponent<Alarm>();
 			Host.Print("despawned and respawned: same alarm {0}, alert kept {1}, timer started {2}", respawned == alarm,
 				Host.Get<Transform>(alarm, "alert") != null, Host.Get<Timer>(alarm, "activeTimer").Started);
+			respawned.StartAlert();
+			Host.Print("StartAlert after respawn: active alerts under the alarm {0}", respawned.gameObject.GetComponentsInChildren<Transform>().Count(t => t != respawned.transform && t.gameObject.activeSelf));
 		}
 	}
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 public class AlertReporter : MonoBehaviour
@@ -20,7 +21,15 @@ public class AlertReporter : MonoBehaviour
 		if (Reported)
 		{
 			Reported = false;
-			ComponentSingleton<GameSoundManager>.Instance.UpdateAlert(0f);
+			if (!FindObjectsOfType<AlertReporter>().Any(reporter => reporter.Reported))
+			{
+				ComponentSingleton<GameSoundManager>.Instance.UpdateAlert(0f);
+			}
 		}
+	}
+
+	private void OnDespawned()
+	{
+		ReportAlertEnd();
 	}
 }

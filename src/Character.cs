@@ -32,6 +32,15 @@ public class Character : MonoBehaviour
 		GetComponent<CharacterBehaviour>().OnIdle();
 	}
 
+	private void OnDie()
+	{
+		CharacterBehaviour behaviour;
+		if (gameObject.GetComponent(out behaviour))
+		{
+			behaviour.Freeze(true);
+		}
+	}
+
 	public void AfterStepping(bool moving)
 	{
 		var mover = GetComponent<Mover>();

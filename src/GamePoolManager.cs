@@ -37,6 +37,13 @@ public class GamePoolManager : MonoBehaviour
 		{
 			instance.BroadcastMessage("OnDespawned");
 		}
+		foreach (var child in instance.gameObject.GetComponentsInChildren<Transform>())
+		{
+			if (child != instance && prefabOfInstance.ContainsKey(child) && !despawned.Contains(child))
+			{
+				Despawn(child, null, false);
+			}
+		}
 
 		instance.gameObject.SetActive(false);
 		instance.SetParent(parent ?? transform);

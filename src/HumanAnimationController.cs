@@ -12,6 +12,7 @@ public class HumanAnimationController : AnimationController
 	public void PlayTurn()
 	{
 		Play("Turn");
+		GetComponent<Mover>().InvertOrientation();
 	}
 
 	public void PlayAlertEnd()

@@ -129,6 +129,16 @@ public class Mover : MonoBehaviour
 	public void Fall()
 	{
 		State = MoveableState.Falling;
+		behaviour.OnFall();
+	}
+
+	private void OnCollisionEnter2D(Collision2D collision)
+	{
+		if (State == MoveableState.Falling)
+		{
+			State = MoveableState.Stand;
+			behaviour.OnHitGround(System.Math.Abs(collision.relativeVelocity.y));
+		}
 	}
 
 	public void CanStepOver()

@@ -25,9 +25,12 @@ public class Trigger : MonoBehaviour
 	private void HandOn(string message, Collider2D other)
 	{
 		AlertEffect alert;
-		if (enabled && message != null)
+		var target = other.gameObject.GetComponent(out alert) ? alert.Alerter : other.gameObject;
+		var behaviour = transform.parent.GetComponent<CharacterBehaviour>();
+		// the vision's layers let in only the character's enemies
+		if (enabled && message != null && (this != behaviour.Vision || target.HasAnyTags(behaviour.EnemyTag)))
 		{
-			transform.parent.SendMessage(message, other.gameObject.GetComponent(out alert) ? alert.Alerter : other.gameObject);
+			transform.parent.SendMessage(message, target);
 		}
 	}
 }

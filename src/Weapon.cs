@@ -96,6 +96,10 @@ public class Weapon : MonoBehaviour
 
 	public void RemoveTarget()
 	{
+		if (Attack.HasTarget() && (State == WeaponState.Aiming || State == WeaponState.Firing))
+		{
+			behaviour.OnStopAiming();
+		}
 		Attack.RemoveTarget();
 	}
 

@@ -52,6 +52,8 @@ namespace UnityEngine
 
 		public Collider2D collider { get; private set; }
 
+		public Vector2 relativeVelocity { get; set; }
+
 		public GameObject gameObject
 		{
 			get { return collider.gameObject; }

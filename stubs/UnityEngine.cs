@@ -112,7 +112,12 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object
 		{
-			return GameObject.All.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().FirstOrDefault();
+			return FindObjectsOfType<T>().FirstOrDefault();
+		}
+
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			return GameObject.All.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().ToArray();
 		}
 
 		internal static void Call(object target, string method, object argument = null, bool withArgument = false)

@@ -183,4 +183,41 @@ public class HumanTests
 		Assert.False(neutral.IsVip || neutral.gameObject.HasAnyTags(Tag.Vip) || neutral.AlertedTimer.Started);
 		Assert.Equal(2, Kills.Humans.Count);
 	}
+
+	[Fact]
+	public void TargetLostWhileAttackingEndsTheAlert()
+	{
+		HumanScene.ShootAtZombie(level);
+		HumanScene.Exit(gunner.Vision, level.Zombie);
+		Engine.Frames(1.1f);
+		Assert.Equal(BehaviourState.Alerted, gunner.State);
+		Engine.Frames(5.1f);
+		Assert.Equal("AlertEnd", gunner.HumanAnimation.State);
+	}
+
+	[Fact]
+	public void DeadHumanStopsActingUntilRespawned()
+	{
+		HumanScene.Alert(neutral, level.Crawler);
+		HumanScene.Enter(neutral.Vision, level.Crawler);
+		neutral.Health.Kill(level.Crawler.transform, DamageType.Bite);
+		Engine.Frame();
+		Assert.NotEqual(WeaponState.Firing, neutral.Weapon.State);
+		var pool = ComponentSingleton<GamePoolManager>.Instance;
+		pool.Despawn(neutral.transform);
+		pool.Spawn(level.NeutralPrefab, null, Vector3.zero);
+		Assert.False(neutral.Frozen);
+	}
+
+	[Fact]
+	public void LevelAlertStaysOnWhileAnyHumanReports()
+	{
+		var sound = ComponentSingleton<GameSoundManager>.Instance;
+		HumanScene.Enter(gunner.Vision, level.Zombie);
+		HumanScene.Enter(neutral.Vision, level.Crawler);
+		HumanScene.Event(gunner, "OnAlertEnd");
+		Assert.Equal(1f, sound.Alert);
+		ComponentSingleton<GamePoolManager>.Instance.Despawn(neutral.transform);
+		Assert.Equal(0f, sound.Alert);
+	}
 }

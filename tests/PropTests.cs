@@ -11,7 +11,7 @@ public class PropTests
 	}
 
 	[Fact]
-	public void AlarmSpawnsItsAlertGoesInactiveAndResetsOnDespawn()
+	public void AlarmSpawnsItsAlertGoesInactiveAndResetsOnDespawnWithItsAlert()
 	{
 		var prefab = PropScenes.AlarmPrefab(true, 1f);
 		var pool = ComponentSingleton<GamePoolManager>.Instance;
@@ -23,6 +23,7 @@ public class PropTests
 		Assert.Equal("Inactive", alarm.GetComponent<AnimationController>().State);
 		alarm.StartAlert();
 		pool.Despawn(alarm.transform);
+		Assert.False(alert.gameObject.activeSelf);
 		Assert.Null(Host.Get<Transform>(alarm, "alert"));
 		Assert.False(Host.Get<Timer>(alarm, "activeTimer").Started);
 	}
