@@ -441,6 +441,19 @@ public static class HumanScene
 		Show("after AlertedTimer:", level.Gunner);
 		Enter(level.Gunner.Vision, level.Neutral.gameObject);
 		Show("a human walks into its vision:", level.Gunner);
+		Engine.Clear();
+		level = Build();
+		ShootAtZombie(level);
+		Engine.Frame();
+		Shoot(level.Gunner);
+		Host.Print("new level, second shot: weapon {0}, attacker {1}", level.Gunner.Weapon.State, level.Gunner.Attacker.State);
+		Exit(level.Gunner.Vision, level.Zombie);
+		Show("zombie leaves the vision while it reloads:", level.Gunner);
+		Engine.Frames(1.1f);
+		Show("after TargetLostTimer:", level.Gunner);
+		Host.Print("weapon {0}", level.Gunner.Weapon.State);
+		Engine.Frames(5.1f);
+		Show("after AlertedTimer:", level.Gunner);
 	}
 
 	private static void Dead()
@@ -461,6 +474,11 @@ public static class HumanScene
 		Engine.Frame();
 		Show("killed while grabbed, the crawler lets go:", fearful);
 		Host.Print("alert reported {0}", fearful.AlertReporter.Reported);
+		var pool = ComponentSingleton<GamePoolManager>.Instance;
+		pool.Despawn(neutral.transform);
+		Host.Print("respawned: same human {0}, health {1}", pool.Spawn(level.NeutralPrefab, null, new Vector3(-3, 0)) == neutral.transform, neutral.Health.Value);
+		neutral.Health.Damage(10, level.Crawler.transform, DamageType.Bite);
+		Host.Print("killed again: health {0}, frozen {1}", neutral.Health.Value, neutral.Frozen);
 	}
 
 	private static void Fall()

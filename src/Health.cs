@@ -6,6 +6,7 @@ public class Health : MonoBehaviour
 	[SerializeField]
 	private float health = 1;
 
+	private float startHealth;
 	private bool invincible;
 
 	public Func<Parameters, bool> ValidateDamage;
@@ -13,6 +14,16 @@ public class Health : MonoBehaviour
 	public float Value
 	{
 		get { return health; }
+	}
+
+	private void Awake()
+	{
+		startHealth = health;
+	}
+
+	private void OnDespawned()
+	{
+		health = startHealth;
 	}
 
 	public void SetInvincible(bool value)

@@ -96,7 +96,7 @@ public class Weapon : MonoBehaviour
 
 	public void RemoveTarget()
 	{
-		if (Attack.HasTarget() && (State == WeaponState.Aiming || State == WeaponState.Firing))
+		if (Attack.HasTarget() && (State == WeaponState.Aiming || State == WeaponState.Firing || State == WeaponState.Reloading))
 		{
 			behaviour.OnStopAiming();
 		}
@@ -175,6 +175,7 @@ public class Weapon : MonoBehaviour
 	public void StartReload()
 	{
 		State = WeaponState.Reloading;
+		Attack.State = AttackerState.Idle;
 		reloadTimer.Start();
 	}
 

@@ -184,10 +184,17 @@ public class HumanTests
 		Assert.Equal(2, Kills.Humans.Count);
 	}
 
-	[Fact]
-	public void TargetLostWhileAttackingEndsTheAlert()
+	[Theory]
+	[InlineData(1)]
+	[InlineData(2)]
+	public void TargetLostWhileAttackingEndsTheAlert(int shots)
 	{
 		HumanScene.ShootAtZombie(level);
+		for (int shot = 1; shot < shots; shot++)
+		{
+			Engine.Frame();
+			HumanScene.Shoot(gunner);
+		}
 		HumanScene.Exit(gunner.Vision, level.Zombie);
 		Engine.Frames(1.1f);
 		Assert.Equal(BehaviourState.Alerted, gunner.State);
@@ -207,6 +214,8 @@ public class HumanTests
 		pool.Despawn(neutral.transform);
 		pool.Spawn(level.NeutralPrefab, null, Vector3.zero);
 		Assert.False(neutral.Frozen);
+		neutral.Health.Kill(level.Crawler.transform, DamageType.Bite);
+		Assert.True(neutral.Frozen);
 	}
 
 	[Fact]
