@@ -151,6 +151,12 @@ public static class BrainScene
 			Shoot(brain, position);
 			var impact = Host.Get<Transform>(animation, "forceFieldImpact");
 			Host.Print("cannon shot on the {0} shield: {1}; impact at {2} shown {3}; signals {4}", position, brainState(), (Vector2)impact.position, impact.gameObject.activeSelf, level.Take());
+			if (position == ShieldPosition.Left)
+			{
+				Shoot(brain, ShieldPosition.Right);
+				Host.Print("a shot on the Right shield before the cannon attack ends: force fields shown {0} {1}; signals {2}",
+					ForceField(brain, ShieldPosition.Left).gameObject.activeSelf, ForceField(brain, ShieldPosition.Right).gameObject.activeSelf, level.Take());
+			}
 			health.Damage(1, null, DamageType.Explosion);
 			Host.Print("damage while stunned: health {0}", health.Value);
 			waited = Until(() => brain.State == BrainState.Attacking);

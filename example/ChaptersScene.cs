@@ -170,6 +170,8 @@ public static class ChaptersScene
 		AddLevel(menu);
 		SelectNode(menu, "Level 1");
 		Host.Print("on Level 1 the level menu offers {0}", string.Join(", ", AddLevel(menu, "Farm")));
+		var cutscene = W<Dropdown>(menu, "cutsceneDropdown");
+		Host.Print("end cutscene shown {0}, choices {1}", cutscene.options[cutscene.value].text, string.Join(", ", cutscene.options.Select(o => o.text)));
 		SelectNode(menu, "Level 1");
 		Host.Print("on Level 1 the level menu offers {0}", string.Join(", ", AddLevel(menu, "Town")));
 		SelectNode(menu, "Level 1", "Farm");

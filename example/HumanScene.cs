@@ -479,6 +479,10 @@ public static class HumanScene
 		Host.Print("respawned: same human {0}, health {1}", pool.Spawn(level.NeutralPrefab, null, new Vector3(-3, 0)) == neutral.transform, neutral.Health.Value);
 		neutral.Health.Damage(10, level.Crawler.transform, DamageType.Bite);
 		Host.Print("killed again: health {0}, frozen {1}", neutral.Health.Value, neutral.Frozen);
+		level.Gunner.Health.Kill(level.Crawler.transform, DamageType.Bite);
+		Host.Print("gunner killed while walking: mover {0}, frozen {1}", level.Gunner.Mover.State, level.Gunner.Frozen);
+		level.Gunner.OnAlert(neutral.gameObject, neutral.transform.position, 5f);
+		Host.Print("a human's alert reaches the dead gunner: state {0}", level.Gunner.State);
 	}
 
 	private static void Fall()

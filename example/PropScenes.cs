@@ -36,7 +36,7 @@ public static class PropScenes
 			pool.Despawn(alarm.transform);
 			var respawned = pool.Spawn(prefab, null, Vector3.zero).GetComponent<Alarm>();
 			Host.Print("despawned and respawned: same alarm {0}, alert kept {1}, timer started {2}", respawned == alarm,
-				Host.Get<Transform>(alarm, "alert") != null, Host.Get<Timer>(alarm, "activeTimer").Started);
+				Host.Get<Transform>(respawned, "alert") != null, Host.Get<Timer>(respawned, "activeTimer").Started);
 			respawned.StartAlert();
 			Host.Print("StartAlert after respawn: active alerts under the alarm {0}", respawned.gameObject.GetComponentsInChildren<Transform>().Count(t => t != respawned.transform && t.gameObject.activeSelf));
 		}

@@ -234,8 +234,6 @@ public sealed class BrainBehaviour : BaseComponent
 		
 		if (state != BrainState.Inactive)
 		{
-			preventShieldHit = false;
-
 			state = BrainState.Inactive;
 			OnInactivate.Send();
 			StartCoroutine(animation.Stun(1.75f));

@@ -282,7 +282,7 @@ public class HumanBehaviour : CharacterBehaviour
 				}
 			}
 			if (!this.Frozen && !this.SensesEnabled &&
-				this.Mover.IsGrounded && this.Mover.State == MoveableState.Moving || this.Mover.State == MoveableState.Stand)
+				this.Mover.IsGrounded && (this.Mover.State == MoveableState.Moving || this.Mover.State == MoveableState.Stand))
 			{
 				this.EnableSenses(true);
 			}
@@ -1167,7 +1167,7 @@ public class HumanBehaviour : CharacterBehaviour
 
 	private bool CanReactToAlert()
 	{
-		return !this.Frozen && !this.SensesIgnored && this.State != BehaviourState.Screamed && this.State != BehaviourState.Attacked && this.State != BehaviourState.Charging && !this.IsGrabbed && this.Mover.IsGrounded && this.Mover.State == MoveableState.Stand || this.Mover.State == MoveableState.Moving;
+		return !this.Frozen && !this.SensesIgnored && this.State != BehaviourState.Screamed && this.State != BehaviourState.Attacked && this.State != BehaviourState.Charging && !this.IsGrabbed && this.Mover.IsGrounded && (this.Mover.State == MoveableState.Stand || this.Mover.State == MoveableState.Moving);
 	}
 
 	private void RelayAlert(GameObject alert, Vector3 position, float radius)

@@ -55,6 +55,7 @@ public class BrainTests
 	{
 		BrainScene.Shoot(brain, ShieldPosition.Left);
 		Assert.Equal(BrainState.Inactive, brain.State);
+		BrainScene.Shoot(brain, ShieldPosition.Right);
 		Assert.Equal("OnInactivate, OnLeftShieldHit", level.Take());
 		Assert.Equal(new[] { BrainAttackType.CircularAttack, BrainAttackType.AttackLeftCannon }, Attacks(2));
 		Assert.Equal(BrainPhase.Phase2, brain.Phase);

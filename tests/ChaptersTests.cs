@@ -69,10 +69,16 @@ public class ChaptersTests : IDisposable
 		try
 		{
 			Menu();
+			Assert.False(W<CanvasGroup>("levelGroup").blocksRaycasts);
 			Assert.Equal(new[] { "Story" }, List());
+			SelectChapter(menu, "Story");
+			Type(menu, "chapterTitleMenu", "Alpha");
 			W<Dropdown>("sourceDropdown").value = 1;
+			Assert.Equal("Save Story?", Dialog.Shown.Title);
+			Dialog.Shown.Click("Save");
 			Engine.Frames(1f);
 			Assert.Empty(List());
+			Assert.False(W<Button>("saveChapterButton").interactable || W<CanvasGroup>("levelGroup").blocksRaycasts);
 		}
 		finally
 		{
@@ -141,6 +147,7 @@ public class ChaptersTests : IDisposable
 		Menu("A");
 		SelectChapter(menu, "A");
 		AddLevel(menu);
+		W<Dropdown>("cutsceneDropdown").value = 2;
 		SelectNode(menu, "Level 1");
 		Assert.Equal(Levels, AddLevel(menu, "Farm"));
 		SelectNode(menu, "Level 1", "Farm");
@@ -150,6 +157,8 @@ public class ChaptersTests : IDisposable
 		SelectNode(menu, "Level 1", "Farm", "Lab");
 		Assert.Null(AddLevel(menu));
 		Assert.Equal("Level 1 [Farm [Lab]]", Tree(menu));
+		var cutscene = W<Dropdown>("cutsceneDropdown");
+		Assert.Equal("Lab", cutscene.options[cutscene.value].text);
 	}
 
 	[Fact]

@@ -216,6 +216,9 @@ public class HumanTests
 		Assert.False(neutral.Frozen);
 		neutral.Health.Kill(level.Crawler.transform, DamageType.Bite);
 		Assert.True(neutral.Frozen);
+		gunner.Health.Kill(level.Crawler.transform, DamageType.Bite);
+		gunner.OnAlert(neutral.gameObject, neutral.transform.position, 5f);
+		Assert.Equal(BehaviourState.Idle, gunner.State);
 	}
 
 	[Fact]

@@ -90,7 +90,9 @@ namespace ZNT.LevelEditor
 
             // prevent clicking on the other window before selection
             levelGroup.alpha = 0;
+            levelGroup.blocksRaycasts = false;
             levelDetailGroup.alpha = 0;
+            levelDetailGroup.blocksRaycasts = false;
 
             sourceDropdown.onValueChanged.RemoveAllListeners();
             sourceDropdown.onValueChanged.AddListener(ChangeChapterSource);
@@ -183,7 +185,7 @@ namespace ZNT.LevelEditor
         private void UpdateTempFileName(string tempName)
         {
             tempFileName = tempName;
-            var isSameName = selectedChapter.Name != tempName;
+            var isSameName = selectedChapter != null && selectedChapter.Name != tempName;
             cancelRenameButton.gameObject.SetActive(isSameName);
             renameFileButton.interactable = isSameName;
         }
@@ -316,7 +318,9 @@ namespace ZNT.LevelEditor
             }
 
             levelGroup.alpha = 1;
+            levelGroup.blocksRaycasts = true;
             levelDetailGroup.alpha = 0;
+            levelDetailGroup.blocksRaycasts = false;
 
             chapterTitleMenu.Bind(ref selectedChapter.Title, OnLocChanged);
 
@@ -390,6 +394,11 @@ namespace ZNT.LevelEditor
 
         private void ChangeChapterSource(int index)
         {
+            if (Unsaved && selectedChapter != null)
+            {
+                ShowSaveDialog(() => ChangeChapterSource(index));
+                return;
+            }
             var prevMode = LevelManager.Mode;
 
             switch (index)
@@ -407,6 +416,7 @@ namespace ZNT.LevelEditor
             {
                 // prevent clicking on the other window before selection
                 levelGroup.alpha = 0;
+                levelGroup.blocksRaycasts = false;
 
                 selectedChapterIndex = -1;
                 selectedChapter = null;
@@ -497,7 +507,9 @@ namespace ZNT.LevelEditor
                 chapterList.Select(newSelectedIndex);
             }
             levelGroup.alpha = 0;
+            levelGroup.blocksRaycasts = false;
             levelDetailGroup.alpha = 0;
+            levelDetailGroup.blocksRaycasts = false;
             levelTree.DeselectCurrent();
             Dialog.Close();
             return true;
@@ -565,6 +577,7 @@ namespace ZNT.LevelEditor
             if (container != null)
             {
                 levelDetailGroup.alpha = 1;
+                levelDetailGroup.blocksRaycasts = true;
 
                 levelTitleMenu.Bind(ref container.Title, OnLocChanged);
                 objectiveMenu.Bind(ref container.Objective, OnLocChanged);
@@ -582,7 +595,11 @@ namespace ZNT.LevelEditor
             else
             {
                 levelDetailGroup.alpha = 0;
+                levelDetailGroup.blocksRaycasts = false;
                 levelTitleMenu.Unbind();
+                objectiveMenu.Unbind();
+                challengeTitleMenu.Unbind();
+                challengeMenu.Unbind();
             }
             ignoreEvents = false;
         }
@@ -627,6 +644,7 @@ namespace ZNT.LevelEditor
         void DeselectCurrentLevel(TreeNode<TreeViewItem> node)
         {
             levelDetailGroup.alpha = 0;
+            levelDetailGroup.blocksRaycasts = false;
             selectedLevelNode = null;
             selectedNodeDepth = -1;
         }
@@ -656,14 +674,12 @@ namespace ZNT.LevelEditor
             if (reloadLevelMenu)
             {
                 levelMenu.Clear();
-                cutsceneDropdown.ClearOptions();
                 C5.HashSet<ulong> usedLevels = selectedChapter.GetAllLevelIds();
                 foreach (var level in LevelManager.GetLevelCollection())
                 {
                     if (!usedLevels.Contains(level.Key))
                     {
                         levelMenu.Add(level.Value.Name);
-                        cutsceneDropdown.options.Add(new Dropdown.OptionData(level.Value.Name));
                     }
                 }
                 reloadLevelMenu = false;
@@ -742,6 +758,7 @@ namespace ZNT.LevelEditor
         {
             Dialog.Close();
             Unsaved = false;
+            sourceDropdown.value = LevelManager.Mode == LevelManager.SourceMode.OfficialLevels ? 0 : 1;
             ignoreReload = true;
             chapterList.SelectedIndex = selectedChapterIndex;
             ignoreReload = false;
