@@ -60,7 +60,7 @@ public class HumanBehaviour : CharacterBehaviour
 		}
 	}
 
-	public Nullable<Vector3> AlertPosition { get => alertPosition; }
+	public Vector3? AlertPosition { get => alertPosition; }
 	public bool WasMoving { get; private set; }
     
 	#endregion
@@ -92,7 +92,7 @@ public class HumanBehaviour : CharacterBehaviour
 	#region Custom fields
 
 	private AlertEffect alerter;
-	private Nullable<Vector3> alertPosition;
+	private Vector3? alertPosition;
 	[SerializeField]
 	private bool cornered;
 
@@ -256,8 +256,8 @@ public class HumanBehaviour : CharacterBehaviour
 	{
 		switch (this.Patroller.State)
 		{
-			case global::Patroller.PatrolState.Acting: return;
-			case global::Patroller.PatrolState.Interrupted: this.ResumePatrol(); return;
+			case Patroller.PatrolState.Acting: return;
+			case Patroller.PatrolState.Interrupted: this.ResumePatrol(); return;
 		}
 
 		if (this.Mover.State != MoveableState.Stand)
@@ -564,7 +564,7 @@ public class HumanBehaviour : CharacterBehaviour
 		{
 			this.Mover.Stop(true);
 		}
-		else if (this.Patroller.State == global::Patroller.PatrolState.Following || this.Patroller.State == global::Patroller.PatrolState.Pushed)
+		else if (this.Patroller.State == Patroller.PatrolState.Following || this.Patroller.State == Patroller.PatrolState.Pushed)
 		{
 			this.Patroller.OnHitGround();
 		}
@@ -768,7 +768,7 @@ public class HumanBehaviour : CharacterBehaviour
 	private void MoveToTarget(Transform target)
 	{
 		this.State = BehaviourState.Charging;
-		this.Mover.MoveToward(target.transform.position, MoveSpeed.Run);
+		this.Mover.MoveToward(target.position, MoveSpeed.Run);
 	}
 
 	private void SetTarget(Transform target)
@@ -865,7 +865,7 @@ public class HumanBehaviour : CharacterBehaviour
 			});
             return;
 		}
-		TweenExtensions.Kill(this.aimDeviation, false);
+		this.aimDeviation.Kill(false);
 	}
 
 	public override void StopAiming(bool playStopAim, bool resetVision)
@@ -1177,15 +1177,15 @@ public class HumanBehaviour : CharacterBehaviour
 			isEnemy = alert.HasAnyTags(EnemyTag);
 		}
 		if (isEnemy) {
-			this.alertPosition = new Vector3?(position);
+			this.alertPosition = position;
 		}
 		else {
 			radius *= this.AlertRelayRatio;
 		}
 		if (radius > 0.5f) {
-			this.alerter = ((this.RelayAlertOverTime ? ComponentSingleton<GamePoolManager>.Instance.Spawn(this.continuousAlerter, this.AlertZone.transform, default(Vector3), default(Quaternion), true, true) : ComponentSingleton<GamePoolManager>.Instance.Spawn(this.oneshotAlerter, this.AlertZone.transform, default(Vector3), default(Quaternion), true, true)).GetComponent<AlertEffect>());
+			this.alerter = ComponentSingleton<GamePoolManager>.Instance.Spawn(this.RelayAlertOverTime ? this.continuousAlerter : this.oneshotAlerter, this.AlertZone.transform, Vector3.zero).GetComponent<AlertEffect>();
 			this.alerter.AlertRadius = radius;
-			this.alerter.Alerter = base.gameObject;
+			this.alerter.Alerter = gameObject;
 			if (this.RelayAlertOverTime) {
 				this.AlertRelayTimer.Start(this.FleeingTimer.Duration);
 			}
@@ -1203,7 +1203,7 @@ public class HumanBehaviour : CharacterBehaviour
 			HumanAttitude attitude = this.Attitude;
 			if (attitude != HumanAttitude.Combative)
 			{
-				if (attitude - HumanAttitude.Neutral <= 1)
+				if (attitude == HumanAttitude.Neutral || attitude == HumanAttitude.Fearfull)
 				{
 					this.Mover.LookToward(this.alertPosition.Value);
 				}
@@ -1349,7 +1349,7 @@ public class HumanBehaviour : CharacterBehaviour
 		Transform movingAttack = this.SharedAsset.Attachments["moving_attack"].transform;
 		if (this.MovingAttack == null)
 		{
-			this.MovingAttack = ComponentSingleton<GamePoolManager>.Instance.Spawn(movingAttack, this.transform, default(Vector3), default(Quaternion), true, true);
+			this.MovingAttack = ComponentSingleton<GamePoolManager>.Instance.Spawn(movingAttack, this.transform, Vector3.zero);
 			this.MovingAttack.localPosition = movingAttack.localPosition;
 		}
 	}
@@ -1406,8 +1406,8 @@ public class HumanBehaviour : CharacterBehaviour
 
 	public void StopAimTweens()
 	{
-		TweenExtensions.Kill(this.aimToward, false);
-		TweenExtensions.Kill(this.aimDeviation, false);
+		this.aimToward.Kill(false);
+		this.aimDeviation.Kill(false);
 	}
 
     public override void ApplyMutationEffect(CharacterMutation mutation)
@@ -1569,7 +1569,7 @@ public class HumanBehaviour : CharacterBehaviour
 					HumanAttitude attitude = this.Attitude;
 					if (attitude != HumanAttitude.Combative)
 					{
-						if (attitude - HumanAttitude.Neutral <= 1)
+						if (attitude == HumanAttitude.Neutral || attitude == HumanAttitude.Fearfull)
 						{
 							this.Flee(attackerPosition);
 							return;
@@ -1769,17 +1769,17 @@ public class HumanBehaviour : CharacterBehaviour
 	private void OnDespawned()
 	{
 		ComponentSingleton<EndGameCondition>.Instance.KillHumanCondition.Remove(this);
-        this.Reset<HumanBehaviour.ResetHumanBehaviour, HumanBehaviour>(this);
+        this.Reset<ResetHumanBehaviour, HumanBehaviour>(this);
 	}
 
-	public override BaseComponent.IResetComponent<BaseComponent> Save()
+	public override IResetComponent<BaseComponent> Save()
 	{
-		HumanBehaviour.ResetHumanBehaviour resetHumanBehaviour = new HumanBehaviour.ResetHumanBehaviour();
+		var resetHumanBehaviour = new ResetHumanBehaviour();
 		resetHumanBehaviour.Save(this);
 		return resetHumanBehaviour;
 	}
 
-	protected class ResetHumanBehaviour : CharacterBehaviour.ResetCharacterBehaviour, BaseComponent.IResetComponent<HumanBehaviour>
+	protected class ResetHumanBehaviour : ResetCharacterBehaviour, IResetComponent<HumanBehaviour>
 	{
 		public void Save(HumanBehaviour component)
 		{
