@@ -185,19 +185,19 @@ public sealed class BrainBehaviour : BaseComponent
 
 	public void OnTriggerEnter2D(Collider2D collision)
 	{
-		Health componentInChildren;
-		if (state == BrainState.Attacking && collision.GetComponentInChildren<Health>(out componentInChildren))
+		Health targetHealth;
+		if (state == BrainState.Attacking && collision.GetComponentInChildren<Health>(out targetHealth))
 		{
-			componentInChildren.Kill(transform, damageType);
+			targetHealth.Kill(transform, damageType);
 		}
 	}
 
 	public void OnCollisionEnter2D(Collision2D collision)
 	{
-		Character component;
-		if (killOnCollide && collision.gameObject.GetComponent(out component))
+		Character character;
+		if (killOnCollide && collision.gameObject.GetComponent(out character))
 		{
-			component.Components.Health.Kill(transform, DamageType.Electricity);
+			character.Components.Health.Kill(transform, DamageType.Electricity);
 		}
 	}
 	

@@ -185,9 +185,9 @@ namespace ZNT.LevelEditor
         private void UpdateTempFileName(string tempName)
         {
             tempFileName = tempName;
-            var isSameName = selectedChapter != null && selectedChapter.Name != tempName;
-            cancelRenameButton.gameObject.SetActive(isSameName);
-            renameFileButton.interactable = isSameName;
+            var isNameChanged = selectedChapter != null && selectedChapter.Name != tempName;
+            cancelRenameButton.gameObject.SetActive(isNameChanged);
+            renameFileButton.interactable = isNameChanged;
         }
 
         private void CancelRenameChapter()
@@ -430,9 +430,9 @@ namespace ZNT.LevelEditor
 
         private void SetOfficialMode(bool vis)
         {
-            foreach (var GUI in officialOptions)
+            foreach (var option in officialOptions)
             {
-                GUI.SetActive(vis);
+                option.SetActive(vis);
             }
         }
 
